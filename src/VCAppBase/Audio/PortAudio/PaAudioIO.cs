@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
+using static Fentevia.VCAppBase.Audio.AudioManagerBase;
 using Logger = Fentevia.VCAppBase.Log.Logger;
 using LogType = Fentevia.VCAppBase.Log.LogType;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using static Fentevia.VCAppBase.Audio.AudioManagerBase;
 
 namespace Fentevia.VCAppBase.Audio.UnityAudio
 {

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Fentevia.PitchShift;
+using Fentevia.VCAppBase.Audio;
+using Fentevia.VCAppBase.Audio.PortAudio;
+using Fentevia.VCAppBase.Filter;
+using UnityEngine;
+using VoiceChanger;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace VCAppBase.Tests
+{
+    /// <summary>
+    /// PortAudio on the stand-in sound card, and the stand-in pitch shifter.
+    /// </summary>
+    public class NativeTests : SceneTest
+    {
+        [Fact]
+        public void PortAudioManagerListsTheStandInDevice()
+        {
+            var manager = new GameObject("AudioManager").AddComponent<PortAudioManager>();
+            Load();
+
+            Assert.Contains("ALSA", manager.ApiList);
+            Assert.Contains(manager.InputDeviceNames, x => x.StartsWith("stub"));
+            Assert.Contains(manager.OutputDeviceNames, x => x.StartsWith("stub"));
+        }
+
+        [Fact]
+        public void StreamPlayerCopiesTheCaptureFileToThePlaybackFileInRealTime()
+        {
+            WriteRaw("mic.raw", Sine(440, 1, 44100));
+            Scenes.Build("loopback");
+            var clock = Stopwatch.StartNew();
+            Load();
+
+            Assert.True(WaitFor(() => new FileInfo("speaker.raw").Exists && new FileInfo("speaker.raw").Length >= 2 * 44100));
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0.8, 2.5);
+            Quit();
+            Assert.InRange(Frequency(ReadRaw("speaker.raw"), 44100), 430, 450);
+        }
+
+        [Fact]
+        public void PitchShiftFilterAtPitch1Point5Turns440HzInto660Hz()
+        {
+            Scenes.Unity();
+            Load();
+            FilterThread thread = Object.FindObjectOfType<FilterThread>();
+            Object.FindObjectOfType<PitchShiftFilter>().SetPitch(1.5f);
+            thread.StartThread();
+
+            float[] input = Sine(440, 1);
+            var output = new List<float>();
+            var block = new float[120];
+            for (int i = 0; i < input.Length; i += 120)
+            {
+                thread.SetInputData(input[i..(i + 120)]);
+                System.Threading.Thread.Sleep(1);
+                if (thread.GetOUtputData(block)) output.AddRange(block);
+            }
+
+            Assert.InRange(Frequency(output.Skip(Rate / 2).ToArray()), 640, 680);
+        }
+    }
+}
