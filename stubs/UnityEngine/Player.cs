@@ -95,14 +95,30 @@ namespace UnityEngine
             string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return true;
             string rest = words.Length > 1 ? words[1] : "";
-            switch (words[0])
+            if (words[0] == "quit") return false;
+            if (words[0] == "wait")
             {
-                case "quit":
-                    return false;
-                case "wait":
-                    double until = _clock.Elapsed.TotalSeconds + double.Parse(rest, CultureInfo.InvariantCulture);
-                    while (_clock.Elapsed.TotalSeconds < until) Step();
-                    return true;
+                double until = _clock.Elapsed.TotalSeconds + double.Parse(rest, CultureInfo.InvariantCulture);
+                while (_clock.Elapsed.TotalSeconds < until) Step();
+                return true;
+            }
+            try
+            {
+                Perform(words[0], rest);
+            }
+            catch (Exception e)
+            {
+                // As in Unity, a script's exception in an event is logged and the frames go on.
+                Debug.LogException(e);
+            }
+            Step();
+            return true;
+        }
+
+        private static void Perform(string command, string rest)
+        {
+            switch (command)
+            {
                 case "show":
                     Show(Console.Out);
                     break;
@@ -121,11 +137,9 @@ namespace UnityEngine
                     Send<IPointerDownHandler>(rest, h => h.OnPointerDown(new PointerEventData(EventSystem.current)));
                     break;
                 default:
-                    SetControl(words[0], rest);
+                    SetControl(command, rest);
                     break;
             }
-            Step();
-            return true;
         }
 
         private static void Step()

@@ -36,8 +36,14 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
         private int _totalframe;
 
-        private void Start()
+        private void Awake()
         {
+            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.AddAudioController(this);
+        }
+
+        protected override void Start()
+        {
+            base.Start();
             UnityEngine.Application.targetFrameRate = 60;
 
             _audio = GetComponent<AudioSource>();
