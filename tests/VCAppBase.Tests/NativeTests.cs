@@ -25,8 +25,8 @@ namespace VCAppBase.Tests
             Load();
 
             Assert.Contains("ALSA", manager.ApiList);
-            Assert.Contains(manager.InputDeviceNames, x => x.StartsWith("stub"));
-            Assert.Contains(manager.OutputDeviceNames, x => x.StartsWith("stub"));
+            Assert.Contains("stub", manager.InputDeviceNames);
+            Assert.Contains("stub", manager.OutputDeviceNames);
         }
 
         [Fact]

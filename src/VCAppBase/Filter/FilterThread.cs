@@ -327,7 +327,7 @@ namespace Fentevia.VCAppBase.Filter
 
             lock (_lockConv) // ロック
             {
-                val = this._convQ.Count;
+                val = this._outputBuffer.Count / ProcessShiftLength;
             }
 
             return val;
@@ -348,9 +348,10 @@ namespace Fentevia.VCAppBase.Filter
 
             lock( _lockConv) // ロック
             {
-                if(_convQ.Count > 0)
+                if(_outputBuffer.Count >= ProcessShiftLength)
                 {
-                    val = _convQ.Dequeue();
+                    val = GetFrame();
+                    _outputBuffer.ExtractFirst(val);
                 }
             }
 

@@ -70,6 +70,8 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                     break;
 
             }
+            // The 8-bit name ends at its first zero; the wide read runs on past it.
+            Name = Name.Split('\0')[0];
         }
 
         /// <summary>

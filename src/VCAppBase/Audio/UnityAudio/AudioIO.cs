@@ -131,6 +131,8 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
                 _filterThread.StartThread();
                 _status = AudioStatus.PlayingMic;
+                IsRunning = true;
+                OnMicrophoneStarted.Invoke();
             }
             catch (System.Exception e)
             {
@@ -199,6 +201,8 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
             _status = AudioStatus.Idle;
 
             await _filterThread.Stop();
+            IsRunning = false;
+            OnMicrophoneStopped.Invoke();
 
             Debug.Log("終了しました");
         }
@@ -251,6 +255,9 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
                     System.Array.Copy(buffer, _head, frame, 0, frame.Length);
                 }
 
+                // The filters take samples on the 16-bit scale; the microphone gives -1..1.
+                for (int i = 0; i < frame.Length; i++)
+                    frame[i] *= short.MaxValue;
                 _filterThread.SetInputFrame(frame);
 
                 c++;
@@ -300,6 +307,8 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
                                     System.Array.Copy(_inputSoundBuffer, _head, frame, 0, frame.Length);
                                 }
 
+                                for (int i = 0; i < frame.Length; i++)
+                                    frame[i] *= short.MaxValue;
                                 _filterThread.SetInputFrame(frame);
                                 _head += frame.Length;
                                 if (_head > _inputSoundBuffer.Length)
@@ -374,7 +383,9 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
             if (outputFrame != null)
             {
-                System.Array.Copy(outputFrame, data, outputFrame.Length);
+                // Back from the filters' 16-bit scale to the -1..1 that Unity plays.
+                for (int i = 0; i < outputFrame.Length; i++)
+                    data[i] = outputFrame[i] / short.MaxValue;
                 _filterThread.ReleseFrame(outputFrame);
             }
             else
