@@ -219,10 +219,10 @@ namespace UnityEngine
                     Scrollbar s => s.value.ToString("F2", CultureInfo.InvariantCulture),
                     Dropdown d => d.value + " \"" + (d.value < d.options.Count ? d.options[d.value].text : "") + "\" of ["
                         + string.Join(", ", d.options.Select(o => o.text)) + "]",
-                    InputField f => "\"" + f.text + "\"",
+                    InputField f => quote(f.text),
                     Button _ => "",
-                    Text t => "\"" + t.text + "\" " + t.color,
-                    TextMeshProUGUI t => "\"" + t.text + "\" " + t.color,
+                    Text t => quote(t.text) + " " + t.color,
+                    TextMeshProUGUI t => quote(t.text) + " " + t.color,
                     Image i => i.color.ToString(),
                     _ => null,
                 };
@@ -230,6 +230,14 @@ namespace UnityEngine
                 bool locked = c is Selectable sel && (!sel.IsInteractable() || !sel.enabled);
                 output.WriteLine(c.GetType().Name + " " + c.name + ": " + state + (locked ? " (locked)" : ""));
             }
+        }
+
+        /// <summary>
+        /// Quoted on one line: a line break shows as \n.
+        /// </summary>
+        private static string quote(string text)
+        {
+            return "\"" + text.Replace("\n", "\\n") + "\"";
         }
 
         private sealed class HierarchyOrder : System.Collections.Generic.IComparer<Transform>

@@ -5,6 +5,7 @@ using System.Linq;
 using Fentevia.PitchShift;
 using Fentevia.VCAppBase.Audio;
 using Fentevia.VCAppBase.Audio.PortAudio;
+using Fentevia.VCAppBase.Audio.PortAudio.WavIO;
 using Fentevia.VCAppBase.Filter;
 using UnityEngine;
 using VoiceChanger;
@@ -63,6 +64,30 @@ namespace VCAppBase.Tests
             }
 
             Assert.InRange(Frequency(output.Skip(Rate / 2).ToArray()), 640, 680);
+        }
+
+        [Fact]
+        public void CaptureRecordsTheStandInDeviceIntoAWavUntilQuit()
+        {
+            WriteRaw("mic.raw", Sine(440, 2, 44100));
+            Scenes.Capture();
+            Load();
+            Input("wait 1");
+            Quit();
+
+            var wav = new Wav("capture.wav");
+            Assert.InRange(wav.Count, 44100 * 0.8, 44100 * 1.5);
+            Assert.InRange(Frequency(wav.GetData().Select(x => (float)x).ToArray(), 44100), 430, 450);
+        }
+
+        [Fact]
+        public void StreamRecorderRefusesToOpenWithoutAChannelCount()
+        {
+            var recorder = new GameObject("StreamRecorder").AddComponent<StreamRecorder>();
+            Load();
+            recorder.SelectedDeviceIndex = 0;
+
+            Assert.False(recorder.OpenDevice((System.IntPtr input, System.IntPtr output, uint frameCount, ref PaStreamCallbackTimeInfo timeInfo, PaStreamCallbackFlags statusFlags, System.IntPtr userData) => PaStreamCallbackResult.Continue));
         }
     }
 }

@@ -8,6 +8,7 @@ using Fentevia.VCAppBase.SP;
 using UnityEngine;
 using VoiceChanger;
 using Xunit;
+using Logger = Fentevia.VCAppBase.Log.Logger;
 using Object = UnityEngine.Object;
 
 namespace VCAppBase.Tests
@@ -74,6 +75,20 @@ namespace VCAppBase.Tests
             Assert.Equal(36u + (uint)samples.Length * 2, read.WavHeader.Size);
             Assert.Equal(48000u, read.WavHeader.BytePerSec);
             Assert.Equal(44 + samples.Length * 2, new System.IO.FileInfo("out.wav").Length);
+        }
+
+        [Fact]
+        public void OfTwoSingletonsTheOneThatWakesUpBesideTheOtherDestroysItself()
+        {
+            new GameObject("Logger").AddComponent<Logger>();
+            var second = new GameObject("Logger 2").AddComponent<Logger>();
+            Load();
+
+            Assert.Equal(second, Object.FindObjectsOfType<Logger>().Single());
+            Assert.Equal(second, Logger.Instance);
+            Logger.Push("hello");
+            Player.Frame();
+            Assert.Equal("hello", Logger.GetLog().Single().Text);
         }
     }
 }

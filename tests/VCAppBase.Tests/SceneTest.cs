@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The engine stand-in, PortAudio and the singletons are process-wide: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -70,6 +71,14 @@ namespace VCAppBase.Tests
         protected static string Shown(string name)
         {
             return Screen().Split('\n').FirstOrDefault(l => l.Split(' ').ElementAtOrDefault(1) == name + ":")?.TrimEnd();
+        }
+
+        /// <summary>
+        /// The component T on the active object of that name.
+        /// </summary>
+        protected static T Find<T>(string name) where T : Component
+        {
+            return Object.FindObjectsOfType<T>().First(c => c.name == name);
         }
 
         /// <summary>
