@@ -57,13 +57,13 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// No animation here: parameters are taken and dropped.
+    /// </summary>
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
-
         public void SetBool(string name, bool value)
         {
-            _bools[name] = value;
         }
     }
 }

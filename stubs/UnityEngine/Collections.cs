@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (Unity.Collections): a native array kept in managed memory.
-using System;
-
 namespace Unity.Collections
 {
     public enum Allocator
@@ -8,7 +6,7 @@ namespace Unity.Collections
         Persistent = 4,
     }
 
-    public struct NativeArray<T> : IDisposable where T : struct
+    public struct NativeArray<T> where T : struct
     {
         private T[] _array;
 
@@ -23,11 +21,6 @@ namespace Unity.Collections
         {
             get { return _array[index]; }
             set { _array[index] = value; }
-        }
-
-        public void Dispose()
-        {
-            _array = null;
         }
     }
 }

@@ -25,11 +25,6 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return gameObject.GetComponents<T>();
@@ -54,7 +49,7 @@ namespace UnityEngine
             set
             {
                 m_Enabled = value;
-                Engine.Refresh(this);
+                Engine.Sync(this);
             }
         }
 

@@ -50,10 +50,6 @@ namespace UnityEngine
             Transform old = go.transform;
             if (component is Transform t)
             {
-                if (old != null && (type != typeof(RectTransform) || old is RectTransform))
-                {
-                    throw new InvalidOperationException(go.name + " already has a " + old.GetType().Name);
-                }
                 go.transform = t;
                 if (old == null)
                 {
@@ -100,11 +96,6 @@ namespace UnityEngine
             if (go.activeSelf == value) return;
             go.activeSelf = value;
             SyncTree(go);
-        }
-
-        internal static void Refresh(Behaviour behaviour)
-        {
-            Sync(behaviour);
         }
 
         internal static IEnumerable<Component> FindObjects(Type type)
@@ -270,7 +261,7 @@ namespace UnityEngine
         /// <summary>
         /// Brings a component's Awake and OnEnable/OnDisable state in line with its object's.
         /// </summary>
-        private static void Sync(Component c)
+        internal static void Sync(Component c)
         {
             if (!Loaded || c._destroyCalled) return;
             bool active = c.gameObject.inScene && c.gameObject.activeInHierarchy;

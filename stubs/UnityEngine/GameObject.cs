@@ -34,8 +34,6 @@ namespace UnityEngine
 
         public Transform transform { get; internal set; }
 
-        public GameObject gameObject { get { return this; } }
-
         public string tag { get; set; } = "Untagged";
 
         public bool activeSelf { get; internal set; } = true;

@@ -23,11 +23,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID()
-        {
-            return _id;
-        }
-
         /// <summary>
         /// A destroyed object compares equal to null, as in Unity.
         /// </summary>
