@@ -21,7 +21,9 @@ namespace VCAppBase.Tests
             Load();
             IAudioController audio = Object.FindObjectOfType<IAudioController>();
 
-            Input("InputTMPDropdown 1", "MicToggle on");
+            Input("InputTMPDropdown 1", "wait 0.2");
+            Assert.Contains("Status: Ready to run", Shown("StatusLabel"));
+            Input("MicToggle on");
             Assert.True(audio.IsRunning);
             Input("RecordFileInput take", "RecordFileToggle on", "wait 1", "MicToggle off");
             Assert.True(WaitFor(() => !audio.IsRunning));
@@ -31,6 +33,13 @@ namespace VCAppBase.Tests
             short[] recorded = new Wav("take.wav").GetData();
             Assert.True(recorded.Length > Rate / 2);
             Assert.InRange(Frequency(recorded.Select(x => (float)x).ToArray()), 430, 450);
+            Quit();
+
+            // The chosen microphone comes back at the next start.
+            Scenes.Unity();
+            Load();
+            Assert.Equal("TMP_Dropdown InputTMPDropdown: 1 \"Stub Microphone\" of [NONE, Stub Microphone]", Shown("InputTMPDropdown"));
+            Assert.Contains("Status: Ready to run", Shown("StatusLabel"));
         }
     }
 }

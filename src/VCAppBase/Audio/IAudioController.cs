@@ -89,7 +89,7 @@ namespace Fentevia.VCAppBase.Audio
             SetOutputDevice(lastOutput, false);
         }
 
-        private void OnApplicationQuit()
+        protected virtual void OnApplicationQuit()
         {
             string latestInput = GetInputDeviceName();
             PlayerPrefs.SetString("InputDevice", latestInput);

@@ -50,14 +50,16 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
             _audio.loop = true;
         }
 
-        private void OnApplicationQuit()
+        protected override void OnApplicationQuit()
         {
             Stop();
+            base.OnApplicationQuit();
         }
 
         public override void SetInputDevice(string device, bool doCheck = true)
         {
             _selectedDevice = device;
+            bool wasAvailable = IsAvailable;
 
             // 使用可能か
             try
@@ -77,6 +79,8 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
                 Debug.Log(e);
                 IsAvailable = false;
             }
+
+            if (IsAvailable != wasAvailable) OnAvailableChanged.Invoke();
         }
 
         public override string GetInputDeviceName()
