@@ -5,7 +5,8 @@
 //   key <KeyCode> ...      these keys are down together for one frame
 //   drag <GameObject> <dx> <dy>, press <GameObject>   pointer events, as a mouse sends them
 //   wait <seconds>         frames go on meanwhile
-//   show                   prints every active UI control with its state: the screen
+//   show                   prints every active UI control with its state: the screen; an
+//                          image also with its position, size and a vertical scale other than 1
 //   quit                   also at the end of input
 // `await` in a script comes back on the main thread between frames.
 using System;
@@ -223,12 +224,14 @@ namespace UnityEngine
                     Button _ => "",
                     Text t => quote(t.text) + " " + t.color,
                     TextMeshProUGUI t => quote(t.text) + " " + t.color,
-                    Image i => i.color.ToString(),
+                    Image i => i.color + " at " + (Vector2)i.transform.position + " size " + i.rectTransform.sizeDelta
+                        + (i.transform.localScale.y != 1 ? " scale " + i.transform.localScale.y.ToString("F2", CultureInfo.InvariantCulture) : ""),
                     _ => null,
                 };
                 if (state == null) continue;
                 bool locked = c is Selectable sel && (!sel.IsInteractable() || !sel.enabled);
-                output.WriteLine(c.GetType().Name + " " + c.name + ": " + state + (locked ? " (locked)" : ""));
+                bool selected = c is Selectable && c.gameObject == EventSystem.current?.currentSelectedGameObject;
+                output.WriteLine(c.GetType().Name + " " + c.name + ": " + state + (locked ? " (locked)" : "") + (selected ? " (selected)" : ""));
             }
         }
 

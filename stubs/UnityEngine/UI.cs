@@ -119,9 +119,19 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] private bool m_IsOn;
+        [SerializeField] private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set { m_Group = value; }
+        }
+
+        /// <summary>
+        /// Turning on turns the group's other active toggles off first.
+        /// </summary>
         public bool isOn
         {
             get { return m_IsOn; }
@@ -129,9 +139,23 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
+                if (value && m_Group != null)
+                {
+                    foreach (Toggle other in Engine.FindObjects(typeof(Toggle)).Cast<Toggle>().Where(t => t != this && t.m_Group == m_Group))
+                    {
+                        other.isOn = false;
+                    }
+                }
                 onValueChanged.Invoke(value);
             }
         }
+    }
+
+    /// <summary>
+    /// Toggles whose group it is: at most one of them is on.
+    /// </summary>
+    public class ToggleGroup : MonoBehaviour
+    {
     }
 
     public class Slider : Selectable

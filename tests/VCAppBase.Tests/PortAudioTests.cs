@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Fentevia.PitchShift;
@@ -87,13 +88,13 @@ namespace VCAppBase.Tests
 
             Input("InputDropdown 1");
             Assert.Equal("stub", _audio.GetInputDeviceName());
-            Assert.Equal("Image StatusImage: " + Color.red, Shown("StatusImage"));
+            Assert.StartsWith("Image StatusImage: " + Color.red + " at ", Shown("StatusImage"));
             Input("OutputDropdown 1");
             Assert.Equal("stub", _audio.GetOutputDeviceName());
-            Assert.Equal("Image StatusImage: " + Color.green, Shown("StatusImage"));
+            Assert.StartsWith("Image StatusImage: " + Color.green + " at ", Shown("StatusImage"));
             Input("InputDropdown 0");
             Assert.Equal("NONE", _audio.GetInputDeviceName());
-            Assert.Equal("Image StatusImage: " + Color.red, Shown("StatusImage"));
+            Assert.StartsWith("Image StatusImage: " + Color.red + " at ", Shown("StatusImage"));
             Input("InputTMPDropdown 1");
             Assert.Equal("stub", _audio.GetInputDeviceName());
 
@@ -131,17 +132,17 @@ namespace VCAppBase.Tests
         public void VolumeSliderScalesTheAudioAndTheLevelBarFollows()
         {
             StartWithDevices();
-            Transform bar = Find<Transform>("VolumeBar");
+            float Level() => float.Parse(Shown("VolumeBar").Split(" scale ")[1], CultureInfo.InvariantCulture);
             Input("VolumeSlider 0.25", "MicToggle on", "wait 1");
             Assert.Equal("TextMeshProUGUI VolumeText: \"0.50\"", Shown("VolumeText").Split(" RGBA")[0]);
             // Gain 0.25 takes the 16000 sine to 4000: a level of 10 log10(4000^2 / 2) / 90.3 = 0.77.
-            float level = bar.localScale.y;
+            float level = Level();
             Assert.InRange(level, 0.72, 0.81);
             // Silence lets the bar sink slowly, by 0.005 a frame.
             Input("VolumeSlider 0", "wait 0.5");
-            Assert.InRange(bar.localScale.y, level - 0.2, level - 0.1);
+            Assert.InRange(Level(), level - 0.2, level - 0.1);
             MicOff();
-            Assert.Equal(0, bar.localScale.y);
+            Assert.Equal(0, Level());
 
             // A sine of 4000 has an RMS of 2828. The callbacks that come before the filter thread's
             // frame pass the input as it came, the first ones always, so the RMS is taken after them.
@@ -185,7 +186,9 @@ namespace VCAppBase.Tests
         public void PitchFormantPrecisionAndQualityReachTheFilterAndComeBackAtTheNextStart()
         {
             StartWithDevices();
-            Input("PitchSlider 1.5", "FormantSlider 1.2", "PrecisionSlider 0.5", "MiddleQualityToggle on", "HighQualityToggle off");
+            Input("PitchSlider 1.5", "FormantSlider 1.2", "PrecisionSlider 0.5", "MiddleQualityToggle on");
+            Assert.Equal("Toggle HighQualityToggle: off", Shown("HighQualityToggle"));
+            Assert.Equal("Toggle MiddleQualityToggle: on", Shown("MiddleQualityToggle"));
             var filter = Object.FindObjectOfType<PitchShiftFilter>();
             Assert.Equal((1.5f, 1.2f, 0.5f, (int)PitchShiftFilter.QualityEnum.Middle),
                 (filter.GetPitch(), filter.GetFormant(), filter.GetPrecision(), filter.GetQuality()));

@@ -3,7 +3,6 @@ using Fentevia.VCAppBase.Log;
 using Fentevia.VCAppBase.UI;
 using Fentevia.VCAppBase.UI.ColorScheme;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using VoiceChanger;
 using Xunit;
@@ -55,36 +54,36 @@ namespace VCAppBase.Tests
         {
             var manager = Object.FindObjectOfType<ColorSchemeManager>();
             Scheme first = manager.SelectedScheme;
-            Assert.Equal("Image DevicePanel: " + first.BackGround, Shown("DevicePanel"));
+            Assert.StartsWith("Image DevicePanel: " + first.BackGround + " at ", Shown("DevicePanel"));
 
             Input("key F1");
             Scheme second = manager.SelectedScheme;
             Assert.NotEqual(first.BackGround, second.BackGround);
-            Assert.Equal("Image DevicePanel: " + second.BackGround, Shown("DevicePanel"));
-            Assert.Equal("Image DevicePanelTitle: " + second.OutLine, Shown("DevicePanelTitle"));
+            Assert.StartsWith("Image DevicePanel: " + second.BackGround + " at ", Shown("DevicePanel"));
+            Assert.StartsWith("Image DevicePanelTitle: " + second.OutLine + " at ", Shown("DevicePanelTitle"));
             Assert.EndsWith(second.OutLine.ToString(), Shown("StatusLabel"));
             Assert.Equal(second.SelectableColor.normalColor, Find<Toggle>("MicToggle").colors.normalColor);
             Assert.Equal(second.OuterFrame, Camera.main.backgroundColor);
             Assert.Equal(second.OutLine, Object.FindObjectOfType<LogWindow>().NormalColor);
             Input("key F1");
-            Assert.Equal("Image DevicePanel: " + first.BackGround, Shown("DevicePanel"));
+            Assert.StartsWith("Image DevicePanel: " + first.BackGround + " at ", Shown("DevicePanel"));
 
             Object.FindObjectOfType<ColorController>().SetColor();
-            Assert.Equal("Image AccentImage: " + new Color(1, 0.5f, 0), Shown("AccentImage"));
-            Assert.Equal("Image DevicePanel: " + first.BackGround, Shown("DevicePanel"));
+            Assert.StartsWith("Image AccentImage: " + new Color(1, 0.5f, 0) + " at ", Shown("AccentImage"));
+            Assert.StartsWith("Image DevicePanel: " + first.BackGround + " at ", Shown("DevicePanel"));
         }
 
         [Fact]
         public void PanelsDragResizeDownToTheirMinimumComeToTheFrontCloseAndFoldOut()
         {
             var panel = Find<RectTransform>("DevicePanel");
-            Vector3 start = panel.position;
+            Assert.EndsWith("at (0.00, 0.00) size (400.00, 300.00)", Shown("DevicePanel"));
             Input("drag DevicePanelTitle 10 -20");
-            Assert.Equal(start + new Vector3(10, -20), panel.position);
+            Assert.EndsWith("at (10.00, -20.00) size (400.00, 300.00)", Shown("DevicePanel"));
             Input("drag DevicePanelResize 50 -30");
-            Assert.Equal(new Vector2(450, 330), panel.sizeDelta);
+            Assert.EndsWith("at (10.00, -20.00) size (450.00, 330.00)", Shown("DevicePanel"));
             Input("drag DevicePanelResize -1000 1000");
-            Assert.Equal(new Vector2(200, 100), panel.sizeDelta);
+            Assert.EndsWith("size (200.00, 100.00)", Shown("DevicePanel"));
 
             Input("press DevicePanelTitle");
             Assert.Equal(panel.parent.childCount - 1, panel.GetSiblingIndex());
@@ -95,11 +94,12 @@ namespace VCAppBase.Tests
             Assert.NotNull(Shown("ControlPanel"));
             Assert.Null(Shown("HelpPanel"));
 
-            var foldout = Find<RectTransform>("Foldout");
-            GameObject content = foldout.GetChild(1).gameObject;
-            Assert.Equal((new Vector2(300, 40), false), (foldout.sizeDelta, content.activeSelf));
+            GameObject content = Find<RectTransform>("Foldout").GetChild(1).gameObject;
+            Assert.EndsWith("size (300.00, 40.00)", Shown("Foldout"));
+            Assert.False(content.activeSelf);
             Input("FoldoutToggle on");
-            Assert.Equal((new Vector2(300, 400), true), (foldout.sizeDelta, content.activeSelf));
+            Assert.EndsWith("size (300.00, 400.00)", Shown("Foldout"));
+            Assert.True(content.activeSelf);
         }
 
         [Fact]
@@ -123,7 +123,7 @@ namespace VCAppBase.Tests
         [Fact]
         public void TabAndShiftTabMoveTheFocusAmongTheControlPanelsControls()
         {
-            string Selected() => EventSystem.current.currentSelectedGameObject?.name;
+            string Selected() => Screen().Split('\n').SingleOrDefault(l => l.TrimEnd().EndsWith("(selected)"))?.Split(' ')[1].TrimEnd(':');
             Input("key Tab");
             Assert.Null(Selected());
             Input("press VolumeSlider");
