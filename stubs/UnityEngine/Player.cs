@@ -67,7 +67,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Loads the scene, runs it with the input's lines and quits at `quit` or the input's end.
+        /// Loads the scene, runs its first frame, then runs it with the input's lines and quits at `quit` or the input's end.
         /// </summary>
         public static void Run(TextReader input)
         {
@@ -80,6 +80,7 @@ namespace UnityEngine
             }) { IsBackground = true };
 
             Load();
+            Step();
             reader.Start();
             while (!lines.TryTake(out string line) || (line != null && Execute(line)))
             {
