@@ -7,7 +7,7 @@ namespace Fentevia
     /// functin: push.
     /// After push the array is ok, 
     /// </summary>
-    public struct NativeRingBuffer<T> where T : struct
+    public struct NativeRingBuffer<T> : System.IDisposable where T : struct
     {
         /// <summary>
         /// Taken from the allocated array, so it matches the native storage.
@@ -48,7 +48,7 @@ namespace Fentevia
                 var offset = 0;
                 while (i < data.Length)
                 {
-                    _buffer[offset] = data[i];
+                    _buffer[offset % Length] = data[i];
                     i++;
                     offset++;
                 }
@@ -58,6 +58,14 @@ namespace Fentevia
             {
                 _head = (_head + data.Length) % Length;
             }
+        }
+
+        /// <summary>
+        /// Frees the native array; a Persistent one lives until then.
+        /// </summary>
+        public void Dispose()
+        {
+            _buffer.Dispose();
         }
     }
 }

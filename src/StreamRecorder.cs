@@ -62,8 +62,8 @@ public class StreamRecorder : MonoBehaviour
     /// </summary>
     public bool SetParam()
     {
-        /* check device list, if no device occured("SelectedDeviceIndex" is not set.),  exception occurs. */
-        if (SelectedDeviceIndex >= PaStreamOrg.InDevices.Count)
+        /* check device list, if no device occured("SelectedDeviceIndex" is not set.), return false. */
+        if (SelectedDeviceIndex < 0 || SelectedDeviceIndex >= PaStreamOrg.InDevices.Count)
         {
             return false;
         }

@@ -139,9 +139,10 @@ namespace Fentevia.PitchShift
                         PitchShiftDLL.InitializePitchShift(_maxOrder, _filterThread.ProcessShiftLength, _filterThread.ProcessSampleRate, _pitchRatio, 0.8f, 2);
                         break;
                 }
-                // The formant is reapplied because initialization leaves the native spectrum ratio
-                // unset from this side.
+                // The formant and the precision are reapplied because initialization leaves the
+                // native spectrum ratio unset from this side and the synthesis order at the maximum.
                 PitchShiftDLL.SetSpectrumRatio(_formant);
+                PitchShiftDLL.SetSynthesisOrder((uint)_orderLimit);
             }
 
             _quality = (QualityEnum)quality;

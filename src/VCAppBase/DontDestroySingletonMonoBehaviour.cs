@@ -77,11 +77,12 @@ namespace Fentevia.VCAppBase
         }
       
         /// <summary>
-        /// Runs Dispose when the object is destroyed some other way, so _instance is cleared.
+        /// Runs Dispose when the instance is destroyed some other way, so _instance is cleared; a
+        /// duplicate that destroys itself in Awake leaves the instance and its own GameObject.
         /// </summary>
         protected virtual void OnDestroy()
         {
-            if (!_isDisposed)
+            if (!_isDisposed && _instance == this)
             {
                 Dispose();
             }

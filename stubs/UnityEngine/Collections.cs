@@ -22,5 +22,10 @@ namespace Unity.Collections
             get { return _array[index]; }
             set { _array[index] = value; }
         }
+
+        public void Dispose()
+        {
+            _array = null;
+        }
     }
 }

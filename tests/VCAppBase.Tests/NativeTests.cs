@@ -28,6 +28,9 @@ namespace VCAppBase.Tests
             Assert.Contains("ALSA", manager.ApiList);
             Assert.Contains("stub", manager.InputDeviceNames);
             Assert.Contains("stub", manager.OutputDeviceNames);
+            // No host API chosen: a name from the lists finds its device.
+            Assert.Equal("stub", manager.GetInputDeviceByName("stub")?.Name);
+            Assert.Equal("stub", manager.GetOutputDeviceByName("stub")?.Name);
         }
 
         [Fact]
@@ -81,13 +84,40 @@ namespace VCAppBase.Tests
         }
 
         [Fact]
-        public void StreamRecorderRefusesToOpenWithoutAChannelCount()
+        public void StreamRecorderRefusesToOpenWithoutADeviceOrAChannelCount()
         {
             var recorder = new GameObject("StreamRecorder").AddComponent<StreamRecorder>();
             Load();
-            recorder.SelectedDeviceIndex = 0;
+            PaWrapper.PaStreamCallbackDelegate callback = (System.IntPtr input, System.IntPtr output, uint frameCount, ref PaStreamCallbackTimeInfo timeInfo, PaStreamCallbackFlags statusFlags, System.IntPtr userData) => PaStreamCallbackResult.Continue;
 
-            Assert.False(recorder.OpenDevice((System.IntPtr input, System.IntPtr output, uint frameCount, ref PaStreamCallbackTimeInfo timeInfo, PaStreamCallbackFlags statusFlags, System.IntPtr userData) => PaStreamCallbackResult.Continue));
+            Assert.False(recorder.OpenDevice(callback));
+            recorder.SelectedDeviceIndex = 0;
+            Assert.False(recorder.OpenDevice(callback));
+        }
+
+        [Fact]
+        public void PaStreamOrgCallsBackWithItsFramesPerBufferUntilDisposed()
+        {
+            // A second instance keeps PortAudio up, so only the disposed stream can stop.
+            var other = new PaStreamOrg();
+            var stream = new PaStreamOrg { OutputChannelCount = 1, SampleFormat = PaSampleFormat.Int16 };
+            stream.SetOutDevice(PaStreamOrg.OutDevices[0]);
+            var frameCounts = new System.Collections.Concurrent.ConcurrentQueue<uint>();
+            Assert.Equal(PaError.NoError, stream.Open((System.IntPtr input, System.IntPtr output, uint frameCount, ref PaStreamCallbackTimeInfo timeInfo, PaStreamCallbackFlags statusFlags, System.IntPtr userData) =>
+            {
+                frameCounts.Enqueue(frameCount);
+                return PaStreamCallbackResult.Continue;
+            }));
+            Assert.Equal(PaError.NoError, stream.Start());
+            System.Threading.Thread.Sleep(300);
+            stream.Dispose();
+            int calls = frameCounts.Count;
+            System.Threading.Thread.Sleep(200);
+            other.Dispose();
+
+            Assert.Equal(calls, frameCounts.Count);
+            // 5 ms at 44100 Hz, whatever the channel counts.
+            Assert.All(frameCounts, n => Assert.Equal(220u, n));
         }
     }
 }

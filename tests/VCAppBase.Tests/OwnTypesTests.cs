@@ -59,6 +59,19 @@ namespace VCAppBase.Tests
             thread.GetOUtputData(output);
             Assert.Equal(ramp[..240], output[..240]);
             Assert.All(output[240..], x => Assert.True(float.IsNaN(x)));
+
+            // One call of more than one shift is cut into every frame it completes.
+            thread.SetInputData(ramp);
+            Assert.True(WaitFor(() => thread.GetOutputFrameCount() == 2));
+
+            // After a shift change the frames have the new length, not that of the pooled ones.
+            System.Threading.Tasks.Task stop = thread.Stop();
+            Assert.True(WaitFor(() => stop.IsCompleted));
+            thread.SetProcessConfig(Rate, 0.01f);
+            thread.StartThread();
+            thread.SetInputData(ramp);
+            Assert.True(WaitFor(() => thread.GetOutputFrameCount() == 1));
+            Assert.Equal(240, thread.GetOutputFrame().Length);
         }
 
         [Fact]
@@ -80,12 +93,15 @@ namespace VCAppBase.Tests
         [Fact]
         public void OfTwoSingletonsTheOneThatWakesUpBesideTheOtherDestroysItself()
         {
-            new GameObject("Logger").AddComponent<Logger>();
+            var first = new GameObject("Logger");
+            first.AddComponent<Logger>();
             var second = new GameObject("Logger 2").AddComponent<Logger>();
             Load();
 
             Assert.Equal(second, Object.FindObjectsOfType<Logger>().Single());
             Assert.Equal(second, Logger.Instance);
+            // Only the component goes; its GameObject stays.
+            Assert.True(first != null);
             Logger.Push("hello");
             Player.Frame();
             Assert.Equal("hello", Logger.GetLog().Single().Text);

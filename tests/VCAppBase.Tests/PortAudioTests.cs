@@ -58,6 +58,15 @@ namespace VCAppBase.Tests
             Assert.Equal(length, new FileInfo("speaker.raw").Length);
             Assert.Equal("Toggle MicToggle: off", Shown("MicToggle"));
             Assert.InRange(Frequency(ReadRaw("speaker.raw")[(Rate / 2)..]), 640, 680);
+            // Before the pitch shifter's first output the speaker is silent: no raw voice.
+            Assert.All(ReadRaw("speaker.raw")[..(Rate / 10)], x => Assert.Equal(0, x));
+
+            // A stream destroyed while it plays is closed.
+            Input("MicToggle on", "wait 0.3");
+            Object.Destroy(Object.FindObjectOfType<PaStream>());
+            length = new FileInfo("speaker.raw").Length;
+            Input("wait 0.3");
+            Assert.Equal(length, new FileInfo("speaker.raw").Length);
         }
 
         [Fact]
@@ -75,6 +84,14 @@ namespace VCAppBase.Tests
             Assert.EndsWith("(locked)", Shown("HostApiTMPDropdown"));
             MicOff();
             Assert.DoesNotContain("locked", Shown("HostApiDropdown"));
+
+            // Device selectors destroyed on a scene change no longer follow the manager.
+            Input("InputTMPDropdown 1");
+            Object.Destroy(Object.FindObjectOfType<DeviceSelectComponent>());
+            Object.Destroy(Object.FindObjectOfType<DeviceSelector>());
+            Object.FindObjectOfType<PortAudioManager>().SetHostApi("ALSA");
+            Assert.StartsWith("Dropdown InputDropdown: 1", Shown("InputDropdown"));
+            Assert.StartsWith("TMP_Dropdown InputTMPDropdown: 1", Shown("InputTMPDropdown"));
         }
 
         [Fact]
@@ -145,7 +162,7 @@ namespace VCAppBase.Tests
             Assert.Equal(0, Level());
 
             // A sine of 4000 has an RMS of 2828. The callbacks that come before the filter thread's
-            // frame pass the input as it came, the first ones always, so the RMS is taken after them.
+            // frame give silence, the first ones always, so the RMS is taken after them.
             float[] speaker = ReadRaw("speaker.raw")[(Rate / 10)..Rate];
             Assert.InRange(System.Math.Sqrt(speaker.Average(x => x * x)), 2600, 3100);
         }

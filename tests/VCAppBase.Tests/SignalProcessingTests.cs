@@ -68,6 +68,14 @@ namespace VCAppBase.Tests
         }
 
         [Fact]
+        public void MinMaxOfAJaggedArrayReadsEveryInnerArray()
+        {
+            double[][][] mat = { new[] { new[] { 1.0 }, new[] { 2.0 }, new[] { -7.0, 9.0 } } };
+            MathUtility.MinMax(ref mat, out double min, out double max);
+            Assert.Equal((-7.0, 9.0), (min, max));
+        }
+
+        [Fact]
         public void VectorsAddSubtractDotAndMultiplyElementwise()
         {
             var a = new Vector(new double[] { 1, 2 }, 0, 2);

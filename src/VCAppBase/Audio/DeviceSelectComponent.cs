@@ -28,6 +28,8 @@ namespace Fentevia.VCAppBase.Audio
 
         [SerializeField] private Button _showDeviceBtn;
 
+        private UnityAction _onUpdateDevices;
+
         #endregion
 
         #region Methods
@@ -80,7 +82,7 @@ namespace Fentevia.VCAppBase.Audio
 
             // コールバック
             // オーディオデバイス更新時はリスト更新
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(delegate ()
+            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
             {
                 UpdateDevice();
 
@@ -195,6 +197,15 @@ namespace Fentevia.VCAppBase.Audio
         private void OnApplicationQuit()
         {
             _showDeviceBtn.onClick?.RemoveAllListeners();
+        }
+
+        /// <summary>
+        /// The manager outlives a scene change, so its device updates must not reach this
+        /// component's destroyed dropdowns.
+        /// </summary>
+        private void OnDestroy()
+        {
+            FindObjectOfType<AudioManagerBase>()?.OnUpdateDevices.RemoveListener(_onUpdateDevices);
         }
         #endregion
     }

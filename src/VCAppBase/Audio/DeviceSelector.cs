@@ -20,6 +20,8 @@ namespace Fentevia.VCAppBase.Audio
         [SerializeField] private TMP_Dropdown _input;
         [SerializeField] private TMP_Dropdown _output;
 
+        private UnityAction _onUpdateDevices;
+
         // Start is called before the first frame update
         void Start()
         {
@@ -63,7 +65,7 @@ namespace Fentevia.VCAppBase.Audio
                 Logger.Push("Output device is not found. ", LogType.ERROR);
 
             // オーディオデバイス更新時はリスト更新
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(delegate ()
+            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
             {
                 updateDevice();
 
@@ -150,6 +152,15 @@ namespace Fentevia.VCAppBase.Audio
             }
 
             _audioController.SetOutputDevice(options[index].text, doCheck);
+        }
+
+        /// <summary>
+        /// The manager outlives a scene change, so its device updates must not reach this
+        /// component's destroyed dropdowns.
+        /// </summary>
+        private void OnDestroy()
+        {
+            FindObjectOfType<AudioManagerBase>()?.OnUpdateDevices.RemoveListener(_onUpdateDevices);
         }
     }
 }

@@ -57,9 +57,8 @@ namespace Fentevia.VCAppBase.Audio
         }
         public T GetFilter<T>() where T : class
         {
-            // First throws when no filter is of type T; the null check guards only a missing
-            // Filters array.
-            var val = Filters?.First(x => x is T);
+            // Null when no filter is of type T or the Filters array is missing.
+            var val = Filters?.FirstOrDefault(x => x is T);
 
             return val as T;
         }

@@ -85,7 +85,8 @@ namespace Fentevia.VCAppBase.Audio
         public void Dispose()
         {
             // Must run after all Write calls, since the sizes below are taken from the current
-            // stream length.
+            // stream length. After Close there is nothing left to do.
+            if (!_stream.CanWrite) return;
             _stream.Seek(0, SeekOrigin.Begin);
 
             // RIFF

@@ -289,12 +289,9 @@ namespace Fentevia.VCAppBase.Filter
                 _inputBuffer.InsertLast(data, -1);
             }
 
-            // At most one frame is cut per call, even if more than one shift of samples is
-            // buffered.
-            if( _inputBuffer.Count > ProcessShiftLength )
+            // Frames are cut while more than one shift of samples is buffered.
+            while( _inputBuffer.Count > ProcessShiftLength )
             {
-                // Pooled arrays have the length ProcessShiftLength had when allocated; after a
-                // shift change an old array may differ.
                 float[] frame = GetFrame();
                 _inputBuffer.ExtractFirst(frame);
 
@@ -396,9 +393,11 @@ namespace Fentevia.VCAppBase.Filter
         {
             lock(_lockStrage)
             {
-                if( _frameStrageQ.Count > 0)
+                // Pooled arrays of another length, from before a shift change, are dropped.
+                while( _frameStrageQ.Count > 0)
                 {
-                    return _frameStrageQ.Dequeue();
+                    float[] frame = _frameStrageQ.Dequeue();
+                    if (frame.Length == ProcessShiftLength) return frame;
                 }
             }
 

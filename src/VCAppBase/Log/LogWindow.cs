@@ -82,6 +82,14 @@ namespace Fentevia.VCAppBase.Log
             _disposed = true;
         }
 
+        /// <summary>
+        /// The Logger outlives a scene change, so a window destroyed without a quit unsubscribes here.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (!_disposed) Logger.UpdateEvent -= OnUpdate;
+        }
+
         private void onValueChangedInfo(bool isOn)
         {
             _flag = isOn ? _flag | LogType.Info : (LogType)(_flag & ~LogType.Info);

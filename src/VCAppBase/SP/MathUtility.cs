@@ -113,9 +113,7 @@ namespace Fentevia.VCAppBase.SP
             max = min = 0;
             for (int i = 0; i < mat.Length; i++)
             {
-                // The inner loop runs to mat.Length, so it assumes the second dimension is at
-                // least as long as the first.
-                for (int j = 0; j < mat.Length; j++)
+                for (int j = 0; j < mat[i].Length; j++)
                 {
                     var tmp = mat[i][j].Max();
                     if (max < tmp)

@@ -43,10 +43,10 @@ namespace Fentevia.VCAppBase.SP
             double data1 = 0;
 
             double count = (double)_tarIndex * _tarDelta;
-            // Output time may advance only up to the last original sample, because interpolation
-            // also reads idx+1.
-            double limit = (((double)_orgBuffer.Count) - 1) * _orgDelta;
-            while (count <= limit)
+            // Output time, in original samples, stays before the last original sample, because
+            // interpolation also reads idx+1.
+            double limit = ((double)_orgBuffer.Count) - 1;
+            while (count * _orgSampleRate < limit)
             {
                 idx = (int)System.Math.Floor(count * _orgSampleRate);
                 // Fraction between samples idx and idx+1, from 0 up to just under 1.

@@ -79,6 +79,9 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                 }
 
                 _filterThread.SetInputData(tmpBuffer);
+                // What the filter thread has not produced yet goes out as silence, not as the raw
+                // input.
+                Array.Clear(tmpBuffer, 0, tmpBuffer.Length);
 
                 // 入力されたフレームを取り出し
                 if (_filterThread.GetOUtputData(tmpBuffer))
@@ -103,6 +106,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                 }
                 else
                 {
+                    Array.Clear(buffer, 0, buffer.Length);
                     Debug.LogWarning("not frame....................");
                 }
 
@@ -130,6 +134,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                 else
                 {
                     Logger.Error("Stream start : " + err);
+                    returnValue = false;
                 }
             }
             else

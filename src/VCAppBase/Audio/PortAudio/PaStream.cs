@@ -123,10 +123,11 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 		private void Dispose(Boolean disposing)
 		{
 			// OnDestroy and Dispose can both reach this method. The flag stops the handles and
-			// native blocks from being freed twice.
+			// native blocks from being freed twice. An open stream is closed before they go.
 			if (_isDisposed) return;
 			if (disposing)
 			{
+				Close();
 				freeCallback();
 				freePtr();
 			}

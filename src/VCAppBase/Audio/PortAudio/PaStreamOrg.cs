@@ -200,6 +200,8 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 			if (_isDisposed) return;
 			if (disposing)
 			{
+				// An open stream is closed before its callback handles are freed.
+				Close();
 				freeCallback();
 				_sCount--;
 				// Clearing the flag lets a later instance call Pa_Initialize again and
@@ -224,7 +226,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 			if (_stream != IntPtr.Zero) { Close (); }
 			StreamCallback = callback;
 			FinishedCallback = fin;
-			PaError res = PaWrapper.OpenStreamOrg (out _stream, ref _inParam, ref _outParam, SampleRate, (uint)BufferSize, PaStreamFlags.NoFlag, StreamCallback, IntPtr.Zero);
+			PaError res = PaWrapper.OpenStreamOrg (out _stream, ref _inParam, ref _outParam, SampleRate, _framePerBuffer, PaStreamFlags.NoFlag, StreamCallback, IntPtr.Zero);
 			if (res != PaError.NoError) { return res; }
 
 			res = PaWrapper.Pa_SetStreamFinishedCallback (_stream, _finishedCallback);

@@ -66,8 +66,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
         }
 
         /// <summary>
-        /// Matches by substring and also requires the selected API, so with "ALL" selected no
-        /// device matches and null is returned.
+        /// Matches by substring and also requires the selected API, unless "ALL" is selected.
         /// </summary>
         public PaDevice GetInputDeviceByName(string name)
         {
@@ -77,7 +76,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                 return null;
             }
             // The first match in enumeration order wins when several names contain the same text.
-            return _inDevs.Find(x => x.Name.Contains(n) && x.ApiInfo.name == SelectedApi);
+            return _inDevs.Find(x => x.Name.Contains(n) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
         }
 
         public PaDevice GetOutputDeviceByName(string name)
@@ -87,7 +86,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
             {
                 return null;
             }
-            return _outDevs.Find(x => x.Name.Contains(n) && x.ApiInfo.name == SelectedApi);
+            return _outDevs.Find(x => x.Name.Contains(n) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
         }
 
         /// <summary>
@@ -169,6 +168,8 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 
             if (!_apis.Contains(SelectedApi))
                 SelectedApi = "ALL";
+            // The lists were first announced under "ALL"; listeners rebuild them for the saved API.
+            OnUpdateDevices.Invoke();
 
             _isInit = true;
             return true;

@@ -65,11 +65,12 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
             try
             {
                 // Throws for an unknown device, which the catch turns into unavailable; the device
-                // is also rejected when SampleRate lies outside its reported range.
+                // is also rejected when SampleRate lies outside its reported range; 0 and 0 mean
+                // any rate.
                 Microphone.GetDeviceCaps(_selectedDevice, out int minSampleRate, out int maxSampleRate);
                 IsAvailable = true;
 
-                if (SampleRate < minSampleRate || SampleRate > maxSampleRate)
+                if ((minSampleRate != 0 || maxSampleRate != 0) && (SampleRate < minSampleRate || SampleRate > maxSampleRate))
                 {
                     IsAvailable = false;
                 }
@@ -129,7 +130,7 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
                 // Busy-waits until recording has started, so the first Update sees a positive
                 // position; this blocks the calling thread meanwhile.
-                while (Microphone.GetPosition(null) <= 0)
+                while (Microphone.GetPosition(_selectedDevice) <= 0)
                 {
                 }
 
@@ -197,7 +198,7 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
                 return;
             }
 
-            Microphone.End(null);
+            Microphone.End(_selectedDevice);
 
             _audio.Stop();
             _audio.clip = null;
@@ -326,7 +327,7 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
                 case AudioStatus.PlayingMic:
                     {
-                        int pos = Microphone.GetPosition(null);
+                        int pos = Microphone.GetPosition(_selectedDevice);
 
                         if (pos < 0)
                         {
