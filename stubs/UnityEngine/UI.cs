@@ -298,10 +298,6 @@ namespace UnityEngine.UI
             set { m_VerticalScrollbar = value; }
         }
 
-        public float minWidth { get { return -1; } }
-
-        public float minHeight { get { return -1; } }
-
         private void OnEnable()
         {
             m_VerticalScrollbar?.onValueChanged.AddListener(onScrollbar);

@@ -28,12 +28,11 @@ namespace Fentevia.VCAppBase.Audio
             // FileMode.Create truncates any existing file at this path.
             _stream = new FileStream(name, FileMode.Create);
 
-            byte[] emptyByte = new byte[] { 0 };
             // Reserve the header space so sample data starts at byte 44; Dispose overwrites
             // exactly these bytes.
             for (int i = 0; i < _headerSize; i++)
             {
-                _stream.WriteByte(emptyByte[0]);
+                _stream.WriteByte(0);
             }
         }
 

@@ -146,7 +146,7 @@ namespace Fentevia.VCAppBase.Filter
             _outputBuffer = new RingBuffer<float>(linebuffer);
 
             // リサンプリングフィルタを初期化する
-            _doResampling = AudioManagerBase.SampleRate == _processSampleRate ? false : true;
+            _doResampling = AudioManagerBase.SampleRate != _processSampleRate;
             if( _doResampling )
             {
                 Logger.Info("Enable Resampling. ");

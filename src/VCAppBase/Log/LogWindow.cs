@@ -51,10 +51,6 @@ namespace Fentevia.VCAppBase.Log
         {
             _scrollRect.onValueChanged.AddListener(OnScrollValueChanged);
 
-
-            float w = _scrollRect.minWidth;
-            float h = _scrollRect.minHeight;
-
             // The prefab itself is the first pool item, so only count − 1 clones are made.
             _texts.Add(_textPrefab);
             CreateTextUI(_maxVisibleItemCount - 1);
@@ -92,19 +88,19 @@ namespace Fentevia.VCAppBase.Log
 
         private void onValueChangedInfo(bool isOn)
         {
-            _flag = isOn ? _flag | LogType.Info : (LogType)(_flag & ~LogType.Info);
+            _flag = isOn ? _flag | LogType.Info : _flag & ~LogType.Info;
             RedrawValue(forceUpdate: true);
         }
 
         private void onValueChangedWarning(bool isOn)
         {
-            _flag = isOn ? _flag | LogType.WARNING : (LogType)(_flag & ~LogType.WARNING);
+            _flag = isOn ? _flag | LogType.WARNING : _flag & ~LogType.WARNING;
             RedrawValue(forceUpdate: true);
         }
 
         private void onValueChangedError(bool isOn)
         {
-            _flag = isOn ? _flag | LogType.ERROR : (LogType)(_flag & ~LogType.ERROR);
+            _flag = isOn ? _flag | LogType.ERROR : _flag & ~LogType.ERROR;
             RedrawValue(forceUpdate: true);
         }
 

@@ -30,8 +30,8 @@ namespace Fentevia.VCAppBase.SP
             _tarBuffer = new Collections.RingBuffer<float>(tarSampleRate * 2);
             _orgSampleRate = orgSampleRate;
             _tarSamplelate = tarSampleRate;
-            _orgDelta = 1.0 / (double)_orgSampleRate;
-            _tarDelta = 1.0 / (double)_tarSamplelate;
+            _orgDelta = 1.0 / _orgSampleRate;
+            _tarDelta = 1.0 / _tarSamplelate;
         }
 
         public void Run(float[] data)
@@ -42,10 +42,10 @@ namespace Fentevia.VCAppBase.SP
             double now = 0;
             double data1 = 0;
 
-            double count = (double)_tarIndex * _tarDelta;
+            double count = _tarIndex * _tarDelta;
             // Output time, in original samples, stays before the last original sample, because
             // interpolation also reads idx+1.
-            double limit = ((double)_orgBuffer.Count) - 1;
+            double limit = _orgBuffer.Count - 1;
             while (count * _orgSampleRate < limit)
             {
                 idx = (int)System.Math.Floor(count * _orgSampleRate);

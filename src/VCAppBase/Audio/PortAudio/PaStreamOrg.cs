@@ -269,7 +269,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 			else { 
 				paError = PaWrapper.Pa_IsFormatSupported (ref _inParam, ref _outParam, SampleRate);
 			}
-			IsSupported = paError == PaError.NoError ? true:false;
+			IsSupported = paError == PaError.NoError;
 		}
 	}
 

@@ -70,23 +70,21 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
         /// </summary>
         public PaDevice GetInputDeviceByName(string name)
         {
-            string n = name;
-            if (n == null)
+            if (name == null)
             {
                 return null;
             }
             // The first match in enumeration order wins when several names contain the same text.
-            return _inDevs.Find(x => x.Name.Contains(n) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
+            return _inDevs.Find(x => x.Name.Contains(name) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
         }
 
         public PaDevice GetOutputDeviceByName(string name)
         {
-            string n = name;
-            if (n == null)
+            if (name == null)
             {
                 return null;
             }
-            return _outDevs.Find(x => x.Name.Contains(n) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
+            return _outDevs.Find(x => x.Name.Contains(name) && (SelectedApi == "ALL" || x.ApiInfo.name == SelectedApi));
         }
 
         /// <summary>
