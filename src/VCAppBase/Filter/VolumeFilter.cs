@@ -93,7 +93,7 @@ namespace Fentevia.VCAppBase.Filter
         void Start()
         {
             // Full scale of a 16-bit sample in dB, about 90.3, used to scale power into 0..1.
-            _maxDB = 20f * Mathf.Log10(32767f);
+            _maxDB = 20f * Mathf.Log10(short.MaxValue);
             Debug.Log("max db " + _maxDB);
         }
 

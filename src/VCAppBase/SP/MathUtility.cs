@@ -7,7 +7,7 @@ namespace Fentevia.VCAppBase.SP
 {
     public static class MathUtility
     {
-        public const double PI = 3.14159265358979323846;
+        public const double PI = Math.PI;
 
         /// <summary>
         /// ２配列の内積

@@ -191,7 +191,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
                     {
                         // The converted frame here is on the -1..1 scale and is scaled to 16 bits,
                         // then clamped.
-                        float value = conv[i] * 0x7fff;
+                        float value = conv[i] * short.MaxValue;
                         if (value > short.MaxValue)
                         {
                             value = short.MaxValue;
