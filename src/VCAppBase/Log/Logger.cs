@@ -122,11 +122,11 @@ namespace Fentevia.VCAppBase.Log
 
         private void LateUpdate()
         {
-            bool flag = false;
+            bool hasNewMessages = false;
             lock (_lock)
             {
-                flag = _tmpList.Count > 0;
-                if (flag)
+                hasNewMessages = _tmpList.Count > 0;
+                if (hasNewMessages)
                 {
                     _logList.AddRange(_tmpList);
                     _tmpList.Clear();
@@ -142,7 +142,7 @@ namespace Fentevia.VCAppBase.Log
 
             // Listeners are only notified when new messages arrived, and trimming alone raises no
             // event.
-            if (flag)
+            if (hasNewMessages)
             {
                 _updateEvent?.Invoke(_logList);
             }

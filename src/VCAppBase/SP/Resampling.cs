@@ -16,22 +16,22 @@ namespace Fentevia.VCAppBase.SP
         int _tarIndex;
 
         int _orgSampleRate;
-        int _tarSamplelate;
+        int _tarSampleRate;
         double _orgDelta;
         double _tarDelta;
 
         public Resampling(int orgSampleRate, int tarSampleRate, float transitionBand, int orgShiftLength)
         {
             // Cuts off at the lower of the two Nyquist rates, measured against the original rate.
-            float del = System.Math.Min(orgSampleRate, tarSampleRate) / 2.0f;
-            _lowpass = new Lowpass(orgSampleRate / 2.0f, del, transitionBand, orgShiftLength);
+            float cutoff = System.Math.Min(orgSampleRate, tarSampleRate) / 2.0f;
+            _lowpass = new Lowpass(orgSampleRate / 2.0f, cutoff, transitionBand, orgShiftLength);
             // Both buffers hold two seconds at their own rates.
             _orgBuffer = new Collections.RingBuffer<float>(orgSampleRate * 2);
             _tarBuffer = new Collections.RingBuffer<float>(tarSampleRate * 2);
             _orgSampleRate = orgSampleRate;
-            _tarSamplelate = tarSampleRate;
+            _tarSampleRate = tarSampleRate;
             _orgDelta = 1.0 / _orgSampleRate;
-            _tarDelta = 1.0 / _tarSamplelate;
+            _tarDelta = 1.0 / _tarSampleRate;
         }
 
         public void Run(float[] data)
@@ -39,8 +39,8 @@ namespace Fentevia.VCAppBase.SP
             _lowpass.FilterProcess(data);
             _orgBuffer.InsertLast(data);
             int idx = 0;
-            double now = 0;
-            double data1 = 0;
+            double fraction = 0;
+            double sample = 0;
 
             double count = _tarIndex * _tarDelta;
             // Output time, in original samples, stays before the last original sample, because
@@ -50,21 +50,21 @@ namespace Fentevia.VCAppBase.SP
             {
                 idx = (int)System.Math.Floor(count * _orgSampleRate);
                 // Fraction between samples idx and idx+1, from 0 up to just under 1.
-                now = (count - idx * _orgDelta) * _orgSampleRate;
+                fraction = (count - idx * _orgDelta) * _orgSampleRate;
                 //線形補間な状態
                 //高周波に折り返しノイズがあまり気にならないのでこれでいいかなぁ
-                data1 = (_orgBuffer[idx] * (1.0 - now) + _orgBuffer[idx + 1] * now);
+                sample = (_orgBuffer[idx] * (1.0 - fraction) + _orgBuffer[idx + 1] * fraction);
                 
-                _tarBuffer.InsertLast((float)data1);
+                _tarBuffer.InsertLast((float)sample);
                 count += _tarDelta;
                 _tarIndex++;
             }
             // After just over one second of output, the index is moved back one second and the
             // same second of input is dropped, so positions stay aligned and the buffer does not
             // fill.
-            if (_tarIndex > _tarSamplelate + 10)
+            if (_tarIndex > _tarSampleRate + 10)
             {
-                _tarIndex -= _tarSamplelate;
+                _tarIndex -= _tarSampleRate;
                 _orgBuffer.EraseFirst(_orgSampleRate);
             }
         }

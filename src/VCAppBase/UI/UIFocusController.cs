@@ -27,9 +27,9 @@ namespace Fentevia.VCAppBase.UI
             // The list is filled once. Children added later, or inactive at this point, are never
             // included.
             var selectables = this.GetComponentsInChildren<Selectable>();
-            foreach (var _ in selectables)
+            foreach (var selectable in selectables)
             {
-                _selectableList.Add(_);
+                _selectableList.Add(selectable);
             }
 
             // Read once, so the EventSystem must exist before this Awake.

@@ -152,8 +152,8 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 				_shiftLength = value;
 				// ShiftLength is in milliseconds. For example, 44100 × 5 / 1000 = 220.5, which is
 				// floored to 220 frames. A later SampleRate change does not recompute it.
-				double hzShirtLength = SampleRate * _shiftLength / 1000d;
-				_framePerBuffer = (uint) Math.Floor ( hzShirtLength);
+				double hzShiftLength = SampleRate * _shiftLength / 1000d;
+				_framePerBuffer = (uint) Math.Floor ( hzShiftLength);
 			}
 		}
 		

@@ -31,7 +31,7 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
         private int _head;
 
-        private int gomi;
+        private int _convertedLength;
         private int _oldPos;
 
         private int _totalframe;
@@ -275,7 +275,7 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
                 }
             }
 
-            gomi += c * ShiftLength;
+            _convertedLength += c * ShiftLength;
         }
 
         private void Update()

@@ -53,27 +53,27 @@ namespace Fentevia.VCAppBase.UI.ColorScheme
             // Only active objects found now are recolored. Inactive ones keep their old colors
             // until the next switch.
             var imageColor = FindObjectsOfType<ImageColor>();
-            var backgroundTableau = imageColor.Where(x => x.TargetType == ColorTarget.BackGround).ToArray();
-            var outlineTableau = imageColor.Where(x => x.TargetType == ColorTarget.Outline).ToArray();
-            var baseTableau = imageColor.Where(x => x.TargetType == ColorTarget.Base).ToArray();
-            var selectedTableau = imageColor.Where(x => x.TargetType == ColorTarget.Selected).ToArray();
+            var backgroundImages = imageColor.Where(x => x.TargetType == ColorTarget.BackGround).ToArray();
+            var outlineImages = imageColor.Where(x => x.TargetType == ColorTarget.Outline).ToArray();
+            var baseImages = imageColor.Where(x => x.TargetType == ColorTarget.Base).ToArray();
+            var selectedImages = imageColor.Where(x => x.TargetType == ColorTarget.Selected).ToArray();
             // Camera.main must exist, which means a camera tagged MainCamera.
             Camera.main.backgroundColor = SelectedScheme.OuterFrame;
-            for (int i = 0; i < backgroundTableau.Length; i++)
+            for (int i = 0; i < backgroundImages.Length; i++)
             {
-                backgroundTableau[i].SetColor(SelectedScheme.BackGround);
+                backgroundImages[i].SetColor(SelectedScheme.BackGround);
             }
-            for (int i = 0; i < outlineTableau.Length; i++)
+            for (int i = 0; i < outlineImages.Length; i++)
             {
-                outlineTableau[i].SetColor(SelectedScheme.OutLine);
+                outlineImages[i].SetColor(SelectedScheme.OutLine);
             }
-            for (int i = 0; i < baseTableau.Length; i++)
+            for (int i = 0; i < baseImages.Length; i++)
             {
-                baseTableau[i].SetColor(SelectedScheme.SelectableColor.normalColor);
+                baseImages[i].SetColor(SelectedScheme.SelectableColor.normalColor);
             }
-            for (int i = 0; i < selectedTableau.Length; i++)
+            for (int i = 0; i < selectedImages.Length; i++)
             {
-                selectedTableau[i].SetColor(SelectedScheme.SelectableColor.disabledColor);
+                selectedImages[i].SetColor(SelectedScheme.SelectableColor.disabledColor);
             }
 
             var selectableColor = SelectedScheme.SelectableColor;
