@@ -30,7 +30,7 @@ namespace Fentevia.PitchShift
         // Start is called before the first frame update
         void Start()
         {
-            _audioController = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audioController = AudioManagerBase.Instance.DefaultAudioController;
 
             // 前回設定を取得
             var quality = _filter.GetQuality();

@@ -40,17 +40,17 @@ namespace Fentevia.VCAppBase.Audio
         }
         
 
-        public abstract System.Collections.Generic.IReadOnlyCollection<string> InputDeviceNames { get; }
-        public abstract System.Collections.Generic.IReadOnlyCollection<string> OutputDeviceNames { get; }
+        public abstract IReadOnlyCollection<string> InputDeviceNames { get; }
+        public abstract IReadOnlyCollection<string> OutputDeviceNames { get; }
         
 
-        public static int SampleRate { get { return DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance._sampleRate; } }
+        public static int SampleRate { get { return AudioManagerBase.Instance._sampleRate; } }
 
         public static void SetSampleRate(int samplerate)
         {
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance._sampleRate = samplerate;
+            AudioManagerBase.Instance._sampleRate = samplerate;
             // Shift length follows the new rate, e.g. 48000 Hz at 0.005 s gives 240 samples.
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance._shiftLength = CalculateShiftLength(samplerate, DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance._shiftTime);
+            AudioManagerBase.Instance._shiftLength = CalculateShiftLength(samplerate, AudioManagerBase.Instance._shiftTime);
         }
         public static float ShiftTime { get { return AudioManagerBase.Instance._shiftTime; } }
         public static int ShiftLength { get { return AudioManagerBase.Instance._shiftLength; } }

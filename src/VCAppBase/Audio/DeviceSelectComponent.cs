@@ -37,13 +37,13 @@ namespace Fentevia.VCAppBase.Audio
         public void Start()
         {
             // オーディオ制御用クラスを取得
-            _audioController = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audioController = AudioManagerBase.Instance.DefaultAudioController;
             
             // デバイスリストを更新する
             UpdateDevice();
 
             // コールバック
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames != null)
+            if (AudioManagerBase.Instance.InputDeviceNames != null)
             {
                 string device = _audioController.GetInputDeviceName();
 
@@ -64,7 +64,7 @@ namespace Fentevia.VCAppBase.Audio
 
 
             // デバイスが取得できた場合は初期値を設定し，コールバックを作成する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames != null)
+            if (AudioManagerBase.Instance.OutputDeviceNames != null)
             {
                 // 保存されているデバイスから，コンボボックスをセットする
                 string device = _audioController.GetOutputDeviceName();
@@ -82,7 +82,7 @@ namespace Fentevia.VCAppBase.Audio
 
             // コールバック
             // オーディオデバイス更新時はリスト更新
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
+            AudioManagerBase.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
             {
                 UpdateDevice();
 
@@ -115,7 +115,7 @@ namespace Fentevia.VCAppBase.Audio
             // デバイス表示用ボタンを押下したら，デバイス確認窓を表示する
             _showDeviceBtn.onClick.AddListener(delegate ()
             {
-                DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.ShowDeviceList();
+                AudioManagerBase.Instance.ShowDeviceList();
             });
 
 
@@ -134,9 +134,9 @@ namespace Fentevia.VCAppBase.Audio
             _output.ClearOptions();
 
             // 情報が取得できた場合はそれを追加する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames != null)
+            if (AudioManagerBase.Instance.InputDeviceNames != null)
             {
-                var items = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames.ToList();
+                var items = AudioManagerBase.Instance.InputDeviceNames.ToList();
                 // Index 0 is always "NONE", so device indexes in the list start at 1.
                 items.Insert(0, "NONE");
                 _input.AddOptions(items);
@@ -148,9 +148,9 @@ namespace Fentevia.VCAppBase.Audio
             }
 
             // 情報が取得できた場合はそれを追加する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames != null)
+            if (AudioManagerBase.Instance.OutputDeviceNames != null)
             {
-                var items = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames.ToList();
+                var items = AudioManagerBase.Instance.OutputDeviceNames.ToList();
                 items.Insert(0, "NONE");
                 _output.AddOptions(items);
             }

@@ -25,11 +25,11 @@ namespace Fentevia.VCAppBase.Audio
         // Start is called before the first frame update
         void Start()
         {
-            _audioController = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audioController = AudioManagerBase.Instance.DefaultAudioController;
             updateDevice();
 
             // デバイスが取得できた場合は初期値を設定し，コールバックを作成する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames != null)
+            if (AudioManagerBase.Instance.InputDeviceNames != null)
             {
                 string device = _audioController.GetInputDeviceName();
 
@@ -48,7 +48,7 @@ namespace Fentevia.VCAppBase.Audio
             else 
                 Logger.Push("Input device is not found. ", LogType.ERROR);
 
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames != null)
+            if (AudioManagerBase.Instance.OutputDeviceNames != null)
             {
                 // 保存されているデバイスから，コンボボックスをセットする
                 string device = _audioController.GetOutputDeviceName();
@@ -65,7 +65,7 @@ namespace Fentevia.VCAppBase.Audio
                 Logger.Push("Output device is not found. ", LogType.ERROR);
 
             // オーディオデバイス更新時はリスト更新
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
+            AudioManagerBase.Instance.OnUpdateDevices.AddListener(_onUpdateDevices = delegate ()
             {
                 updateDevice();
 
@@ -101,9 +101,9 @@ namespace Fentevia.VCAppBase.Audio
             _output.ClearOptions();
 
             // 情報が取得できた場合はそれを追加する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames != null)
+            if (AudioManagerBase.Instance.InputDeviceNames != null)
             {
-                var items = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.InputDeviceNames.ToList();
+                var items = AudioManagerBase.Instance.InputDeviceNames.ToList();
                 // "NONE" takes index 0, so real devices start at index 1.
                 items.Insert(0, "NONE");
                 _input.AddOptions(items);
@@ -115,9 +115,9 @@ namespace Fentevia.VCAppBase.Audio
             }
 
             // 情報が取得できた場合はそれを追加する
-            if (DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames != null)
+            if (AudioManagerBase.Instance.OutputDeviceNames != null)
             {
-                var items = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.OutputDeviceNames.ToList();
+                var items = AudioManagerBase.Instance.OutputDeviceNames.ToList();
                 items.Insert(0, "NONE");
                 _output.AddOptions(items);
             }

@@ -16,7 +16,7 @@ namespace Fentevia.VCAppBase.Audio
         void Start()
         {
 
-            _audioController = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audioController = AudioManagerBase.Instance.DefaultAudioController;
 
             // Label follows availability changes, but during a run the "Running" text can be
             // replaced.

@@ -21,7 +21,7 @@ namespace Fentevia.VCAppBase.Audio
         // Start is called before the first frame update
         void Start()
         {
-            _audioController = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audioController = AudioManagerBase.Instance.DefaultAudioController;
 
             // Toggle changes drive start and stop; on failure the toggle is reset to off.
             _micToggle.onValueChanged.AddListener(delegate (bool isOn)

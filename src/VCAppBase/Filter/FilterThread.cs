@@ -138,8 +138,8 @@ namespace Fentevia.VCAppBase.Filter
             ProcessShiftLength = AudioManagerBase.CalculateShiftLength(_processSampleRate, _processShiftTime);
             // Both buffers are sized to the larger of the device shift and the process shift.
             int linebuffer = System.Math.Max(AudioManagerBase.ShiftLength, ProcessShiftLength);
-            UnityEngine.Debug.Log("Audio shift: " + AudioManagerBase.ShiftLength);
-            UnityEngine.Debug.Log("Process shift: " + ProcessShiftLength);
+            Debug.Log("Audio shift: " + AudioManagerBase.ShiftLength);
+            Debug.Log("Process shift: " + ProcessShiftLength);
 
 
             _inputBuffer = new RingBuffer<float>(linebuffer);

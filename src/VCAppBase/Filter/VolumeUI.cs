@@ -30,7 +30,7 @@ namespace Fentevia.VCAppBase.Filter
         private void Start()
         {
             // コントローラと音量調整フィルタを取得する
-            _audio = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.DefaultAudioController;
+            _audio = AudioManagerBase.Instance.DefaultAudioController;
             _vol = _audio.GetFilter<VolumeFilter>();
 
             // 音量調整コールバックを追加

@@ -18,7 +18,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
         /// </summary>
         private void Start()
         {
-            _manager = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance as PortAudioManager;
+            _manager = AudioManagerBase.Instance as PortAudioManager;
             _controller = _manager.DefaultAudioController;
 
             _dd.ClearOptions();

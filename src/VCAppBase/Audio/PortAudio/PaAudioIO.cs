@@ -21,7 +21,7 @@ namespace Fentevia.VCAppBase.Audio.PortAudio
 
         private void Awake()
         {
-            _paManager = DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance as PortAudioManager;
+            _paManager = AudioManagerBase.Instance as PortAudioManager;
             _paManager.AddAudioController(this);
         }
 

@@ -38,13 +38,13 @@ namespace Fentevia.VCAppBase.Audio.UnityAudio
 
         private void Awake()
         {
-            DontDestroySingletonMonoBehaviour<AudioManagerBase>.Instance.AddAudioController(this);
+            AudioManagerBase.Instance.AddAudioController(this);
         }
 
         protected override void Start()
         {
             base.Start();
-            UnityEngine.Application.targetFrameRate = 60;
+            Application.targetFrameRate = 60;
 
             _audio = GetComponent<AudioSource>();
             _audio.loop = true;

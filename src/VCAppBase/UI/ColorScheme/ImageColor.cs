@@ -47,23 +47,23 @@ namespace Fentevia.VCAppBase.UI.ColorScheme
             switch (_targetType)
             {
                 case ColorTarget.BackGround:
-                    _image.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.BackGround;
+                    _image.color = ColorSchemeManager.Instance.SelectedScheme.BackGround;
                     break;
                 case ColorTarget.Base:
                     // Base takes the normal colour of the scheme's selectable block rather than a
                     // plain colour field.
-                    _image.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.SelectableColor.normalColor;
+                    _image.color = ColorSchemeManager.Instance.SelectedScheme.SelectableColor.normalColor;
                     break;
                 case ColorTarget.OuterFrame:
-                    _image.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.OuterFrame;
+                    _image.color = ColorSchemeManager.Instance.SelectedScheme.OuterFrame;
                     break;
                 case ColorTarget.Outline:
-                    _image.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.OutLine;
+                    _image.color = ColorSchemeManager.Instance.SelectedScheme.OutLine;
                     break;
                 case ColorTarget.Selected:
                     // Selected reads the disabled colour of the selectable block, so it tracks
                     // that entry of the scheme.
-                    _image.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.SelectableColor.disabledColor;
+                    _image.color = ColorSchemeManager.Instance.SelectedScheme.SelectableColor.disabledColor;
                     break;
                 // Any other target leaves the image colour unchanged.
                 default:

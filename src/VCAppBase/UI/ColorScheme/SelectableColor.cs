@@ -24,7 +24,7 @@ namespace Fentevia.VCAppBase.UI.ColorScheme
         /// </summary>
         public void OnEnable()
         {
-            _selectable.colors = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedColorBlock;
+            _selectable.colors = ColorSchemeManager.Instance.SelectedColorBlock;
         }
     }
 }

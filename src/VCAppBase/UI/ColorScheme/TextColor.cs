@@ -33,9 +33,9 @@ namespace Fentevia.VCAppBase.UI.ColorScheme
         public void OnEnable()
         {
             if (_text != null)
-                _text.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.OutLine;
+                _text.color = ColorSchemeManager.Instance.SelectedScheme.OutLine;
             if (_tmPro != null)
-                _tmPro.color = DontDestroySingletonMonoBehaviour<ColorSchemeManager>.Instance.SelectedScheme.OutLine;
+                _tmPro.color = ColorSchemeManager.Instance.SelectedScheme.OutLine;
         }
     }
 }
